@@ -1,0 +1,15 @@
+using Core.Db;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+
+namespace Core.Db.Migrations
+{
+    [DbContext(typeof(TrackerContext))]
+    [Migration("20210928144511_ChangeCustomStringContainers")]
+    public partial class ChangeCustomStringContainers : Migration
+    {
+
+    }
+}
