@@ -10,5 +10,10 @@ namespace Core.Db.Migrations
     [Migration("20230713061702_ActionDisableEscalatedTask")]
     public partial class ActionDisableEscalatedTask : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+
+        }
     }
 }

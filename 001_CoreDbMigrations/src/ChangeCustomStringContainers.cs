@@ -4,9 +4,12 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Core.Db.Migrations
 {
-    [DbContext(typeof(TrackerContext))]
-    [Migration("20210928144511_ChangeCustomStringContainers")]
     public partial class ChangeCustomStringContainers : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+
+        }
 	}
 }

@@ -7,5 +7,10 @@ namespace Core.Db.Migrations
     [Migration("20211231222112_CustomFormDataWarningTranslation")]
     public partial class CustomFormDataWarningTranslation : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+
+        }
     }
 }

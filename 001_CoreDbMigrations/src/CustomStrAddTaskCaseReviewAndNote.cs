@@ -7,5 +7,10 @@ namespace Core.Db.Migrations
     [Migration("20210916205328_CustomStrAddTaskCaseReviewAndNote")]
     public partial class CustomStrAddTaskCaseReviewAndNote : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+
+        }
     }
 }

@@ -1,9 +1,12 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
 namespace Core.Db.Migrations
 {
+    [DbContext(typeof(TrackerContext))]
+    [Migration("20221020120000_DispositionAuthTaskSupervisor")]
     public partial class DispositionAuthTaskSupervisor : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)

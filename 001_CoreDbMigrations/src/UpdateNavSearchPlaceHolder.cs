@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Core.Db.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(TrackerContext))]
-    [Migration("20230703064313_UpdateNavSearchPlaceHolder")]
     public partial class UpdateNavSearchPlaceHolder : Migration
     {
         /// <inheritdoc />

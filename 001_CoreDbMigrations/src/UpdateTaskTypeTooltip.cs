@@ -9,5 +9,10 @@ namespace Core.Db.Migrations
     [Migration("20230419210529_UpdateTaskTypeTooltip")]
     public partial class UpdateTaskTypeTooltip: Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+
+        }
     }
 }

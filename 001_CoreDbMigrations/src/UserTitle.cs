@@ -10,5 +10,10 @@ namespace Core.Db.Migrations
     [Migration("20220606103739_UserTitle")]
     public partial class UserTitle : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+
+        }
     }
 }

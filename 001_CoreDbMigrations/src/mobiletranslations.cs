@@ -9,5 +9,10 @@ namespace Core.Db.Migrations
     [Migration("20220516141843_mobile-translations")]
     public partial class mobiletranslations : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+
+        }
     }
 }

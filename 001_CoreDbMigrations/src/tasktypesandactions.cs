@@ -11,5 +11,10 @@ namespace Core.Db.Migrations
     [Migration("20230502153508_task-types-and-actions")]
     public partial class tasktypesandactions : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+
+        }
     }
 }

@@ -5,8 +5,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Core.Db.Migrations {
     /// <inheritdoc />
-    [DbContext(typeof(TrackerContext))]
-    [Migration("20230502155934_task-types-populate")]
     public partial class tasktypespopulate : Migration
     {
         /// <inheritdoc />

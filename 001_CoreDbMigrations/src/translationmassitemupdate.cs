@@ -10,5 +10,10 @@ namespace Core.Db.Migrations
     [Migration("20211228120516_translation-mass-item-update")]
     public partial class translationmassitemupdate : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+
+        }
     }
 }

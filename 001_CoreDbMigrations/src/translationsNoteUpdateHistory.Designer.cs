@@ -10,5 +10,10 @@ namespace Core.Db.Migrations
 {
     public partial class translationsNoteUpdateHistory : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+
+        }
     }
 }

@@ -10,5 +10,10 @@ namespace Core.Db.Migrations
     [Migration("20210915133041_translations-only-most-current-transaction")]
     public partial class translationsOnlyMostCurrentTransaction : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+
+        }
     }
 }

@@ -1,0 +1,6 @@
+namespace Core.Db.Helpers
+{
+    public class ItemViewModel
+    {
+    }
+}

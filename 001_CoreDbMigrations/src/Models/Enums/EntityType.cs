@@ -1,0 +1,8 @@
+namespace Core.Db.Models.Enums
+{
+    public enum EntityType
+    {
+        Case,
+        Item
+    }
+}

@@ -1,0 +1,7 @@
+namespace Core.Db.Models.Enums
+{
+    public enum ModelType
+    {
+        Organization
+    }
+}

@@ -1,0 +1,8 @@
+namespace Core.Db.Models.Enums
+{
+    public enum TaskDeliveryOption
+    {
+        AssignedUsersOnly,
+        AssignedUsersAndSupervisors
+    }
+}

@@ -1,0 +1,6 @@
+namespace Core.Db.Models
+{
+    public class TskGroup
+    {
+    }
+}
