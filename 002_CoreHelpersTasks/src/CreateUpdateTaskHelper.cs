@@ -3,7 +3,6 @@ using Core.Db;
 using Core.Db.Helpers;
 using Core.Db.Models;
 using Core.Db.Models.Enums;
-using Core.Db.Mongo;
 using Core.Helpers.AutoDispo;
 using Core.Helpers.Email;
 using Core.Helpers.Exceptions;
@@ -12,7 +11,6 @@ using Core.Helpers.Permissions;
 using Microsoft.EntityFrameworkCore;
 using Core.Helpers.Translations;
 using Core.Helpers.Users;
-using Core.Helpers.Files.Blob;
 
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,9 @@
+
+namespace Core.Helpers.Formatting
+{
+    public interface IDateFormattingHelper
+    {
+        void SetUserId(long userId);
+        string GetDateTimeFormatString();
+    }
+}

@@ -1,0 +1,9 @@
+using Core.Db.Models;
+
+namespace Core.Helpers.Helpers
+{
+    public interface IFormHelper
+    {
+        string GetFormFieldValue(TaskFormValue formValue);
+    }
+}
