@@ -1,0 +1,40 @@
+using Core.Db;
+using Core.Db.Models;
+using Core.Db.Models.Enums;
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Core.Helpers.Tasks
+{
+    public class TasksHelper : ITasksHelper
+    {
+        private readonly Func<TrackerContext> _dbFactory;
+
+        public TasksHelper(Func<TrackerContext> dbFactory)
+        {
+            _dbFactory = dbFactory;
+        }
+
+        /// <summary>
+        /// Task numbers count up per organization: the next one follows the highest it has used.
+        /// </summary>
+        public long GenerateTaskNumber(long userId, long officeId, long organizationId)
+        {
+            using var db = _dbFactory.Invoke();
+            return (db.Tsks.Where(t => t.OrganizationId == organizationId).Max(t => (long?)t.TaskNumber) ?? 0) + 1;
+        }
+
+        /// <summary>
+        /// True when any attachment is a case of the organization under case-level permissions.
+        /// </summary>
+        public async Task<bool> AnyAttachmentsRestricted(ICollection<TaskAttachment> attachments, long userId, long organizationId)
+        {
+            var caseIds = attachments.Where(a => a.EntityType == EntityType.Case).Select(a => a.EntityId).ToList();
+            using var db = _dbFactory.Invoke();
+            return await db.Cases.AnyAsync(c => caseIds.Contains(c.Id) && c.OrganizationId == organizationId && c.IsRestricted);
+        }
+    }
+}
