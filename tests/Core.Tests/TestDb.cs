@@ -37,8 +37,8 @@ namespace Core.Tests
         public const long ToSupervisors = 1, AssignedOnly = 2, ActionId = 1, FormId = 1;
         public const long OpenCase = 1, RestrictedCase = 2;
         public const string BobFormat = "yyyy-MM-dd HH:mm";
-        public static readonly DateTimeOffset OldDue = new DateTimeOffset(2027, 3, 1, 9, 30, 0, TimeSpan.Zero);
-        public static readonly DateTimeOffset NewDue = new DateTimeOffset(2027, 4, 2, 15, 0, 0, TimeSpan.Zero);
+        public static readonly DateTimeOffset OldDue = new DateTimeOffset(2097, 3, 1, 9, 30, 0, TimeSpan.Zero);
+        public static readonly DateTimeOffset NewDue = new DateTimeOffset(2097, 4, 2, 15, 0, 0, TimeSpan.Zero);
 
         private readonly SqliteConnection _connection = new SqliteConnection("Data Source=:memory:");
         public readonly string Pickup = Directory.CreateTempSubdirectory().FullName;
@@ -85,7 +85,7 @@ namespace Core.Tests
             db.TaskTypes.AddRange(new TaskType { Id = ToSupervisors, OrganizationId = Org, Name = "Review", TaskDeliveryOption = TaskDeliveryOption.AssignedUsersAndSupervisors },
                 new TaskType { Id = AssignedOnly, OrganizationId = Org, Name = "Audit", TaskDeliveryOption = TaskDeliveryOption.AssignedUsersOnly });
             db.TaskActions.Add(new TaskAction { Id = ActionId, OrganizationId = Org });
-            db.Cases.AddRange(new Case { Id = OpenCase, OrganizationId = Org }, new Case { Id = RestrictedCase, OrganizationId = Org, IsRestricted = true });
+            db.Cases.AddRange(new Case { Id = OpenCase, OrganizationId = Org, ReviewDate = OldDue }, new Case { Id = RestrictedCase, OrganizationId = Org, IsRestricted = true });
             db.CasePermissions.Add(new CasePermission { CaseId = RestrictedCase, UserId = Cy, AccessType = AccessType.Create });
             db.ACLOrganizations.Add(new ACLOrganizations { UserId = Ann, OrganizationId = Org, OfficeId = OfficeId, AccessType = AccessType.Create });
             db.CustomForms.Add(new CustomForm { Id = FormId, OrganizationId = Org, Columns = new List<CustomFormsColumn> { new CustomFormsColumn { Name = "Shelf" } } });
@@ -102,7 +102,9 @@ namespace Core.Tests
                 ["AUTO_DISPO.ERROR.REVIEW_DATE_IN_PAST"] = "The review date is in the past",
                 ["TASKS.LOG.TITLE"] = "Title: {0} -> {1}",
                 ["TASK.LOG.DUE.DATE"] = "Due date: {0} -> {1}",
+                ["TASK.LOG.CASE.REVIEW.DATE"] = "Review date: {0} -> {1}",
                 ["TASKS.LOG.USERS"] = "Users: {0} -> {1}",
+                ["TASKS.LOG.USER_GROUPS"] = "Groups: {0} -> {1}",
                 ["TASKS.LOG.FORM_FIELD"] = "{0}: {1} -> {2}",
                 ["TASKS.CHANGE.LOG.REASSIGN"] = "Task reassigned",
                 ["TASKS.CHANGE.LOG.REASSIGNED_USERS"] = "Users: {0}",
@@ -150,11 +152,12 @@ namespace Core.Tests
         }
 
         /// <summary>
-        /// The mails in the pickup folder, by recipient address.
+        /// The mails in the pickup folder, by recipient address, with their quoted-printable line
+        /// breaks joined.
         /// </summary>
         public Dictionary<string, string> Mails()
         {
-            return Directory.GetFiles(Pickup).Select(File.ReadAllText).ToDictionary(m => Regex.Match(m, @"^To: (\S+)", RegexOptions.Multiline).Groups[1].Value);
+            return Directory.GetFiles(Pickup).Select(f => File.ReadAllText(f).Replace("=\r\n", "")).ToDictionary(m => Regex.Match(m, @"^To: (\S+)", RegexOptions.Multiline).Groups[1].Value);
         }
 
         public void Dispose()
