@@ -50,6 +50,7 @@ namespace Core.Tests
             Assert.False(task.IsRestricted);
             Assert.Equal(new[] { "bob@example.com", "cy@example.com", "sup@example.com" }, t.Mails().Keys.OrderBy(k => k));
             Assert.Contains("Subject: New: Task 8: Count the shelf", t.Mails()["bob@example.com"]);
+            Assert.Contains("Before Friday", t.Mails()["bob@example.com"]);
         }
 
         [Fact]

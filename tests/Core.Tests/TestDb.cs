@@ -1,15 +1,7 @@
-using AutoMapper;
 using Core.Db;
 using Core.Db.Models;
 using Core.Db.Models.Enums;
-using Core.Helpers.AutoDispo;
-using Core.Helpers.Email;
-using Core.Helpers.Formatting;
-using Core.Helpers.Helpers;
-using Core.Helpers.Permissions;
 using Core.Helpers.Tasks;
-using Core.Helpers.Translations;
-using Core.Helpers.Users;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -23,8 +15,8 @@ using System.Threading.Tasks;
 namespace Core.Tests
 {
     /// <summary>
-    /// One organization on an in-memory SQLite database, with the helpers joined as the program
-    /// joins them, and mails written to a pickup folder.
+    /// One organization on an in-memory SQLite database, with the helpers joined as the example
+    /// program joins them, and mails written to a pickup folder.
     /// </summary>
     public sealed class TestDb : IDisposable
     {
@@ -53,16 +45,8 @@ namespace Core.Tests
                 db.Database.EnsureCreated();
                 Seed(db);
             }
-            Func<TrackerContext> factory = Create;
-            var translations = new TranslationsHelperBase(factory);
-            var tasksHelper = new TasksHelper(factory);
-            var formHelper = new FormHelper();
-            LogHelper = new TasksLogHelper(translations, new DateFormattingHelper(factory), new NoteTaskHelper(factory), factory, tasksHelper);
             var smtp = new SmtpClient { DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory, PickupDirectoryLocation = Pickup };
-            var mapper = new MapperConfiguration(c => c.AddProfile<TasksMappingProfile>()).CreateMapper();
-            TaskHelper = new CreateUpdateTaskHelper(new GeneralEmailService(factory, LogHelper, smtp, "tracker@example.com"), new PermissionsHelper(factory),
-                tasksHelper, new TasksAttachments(factory, translations), translations, new TasksPermissions(factory), LogHelper, formHelper,
-                new FormTaskHelper(translations, formHelper), new UserHelper(), new AutoDispoHelper(factory, translations), mapper);
+            (TaskHelper, LogHelper) = Example.Program.BuildHelpers(Create, smtp);
         }
 
         public TrackerContext Create() => new TrackerContext(new DbContextOptionsBuilder<TrackerContext>().UseSqlite(_connection).Options);

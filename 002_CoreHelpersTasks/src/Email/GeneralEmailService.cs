@@ -14,7 +14,8 @@ namespace Core.Helpers.Email
 {
     /// <summary>
     /// Mails each assigned user who has an email address, but the one who acted, through the
-    /// SmtpClient handed in (an SMTP host, or a pickup folder).
+    /// SmtpClient handed in (an SMTP host, or a pickup folder). A notification carries the task's
+    /// message; a formatted one, the change log in the recipient's own date format.
     /// </summary>
     public class GeneralEmailService : IGeneralEmailService
     {
@@ -35,7 +36,7 @@ namespace Core.Helpers.Email
         {
             foreach (var recipient in GetRecipients(task, userId))
             {
-                await Send(recipient, $"{status}: {GetSubject(task)}", postNoteContext, postNoteAttachmentsContext);
+                await Send(recipient, $"{status}: {GetSubject(task)}", task.Message, postNoteContext, postNoteAttachmentsContext);
             }
         }
 
@@ -63,9 +64,9 @@ namespace Core.Helpers.Email
             return $"Task {task.TaskNumber}: {task.Title}";
         }
 
-        private async Task Send(User recipient, string subject, string text, string postNoteAttachmentsContext)
+        private async Task Send(User recipient, string subject, params string[] texts)
         {
-            var body = string.Join(Environment.NewLine, new[] { text, postNoteAttachmentsContext }.Where(t => !string.IsNullOrWhiteSpace(t)));
+            var body = string.Join(Environment.NewLine, texts.Where(t => !string.IsNullOrWhiteSpace(t)));
             using var message = new MailMessage(_fromAddress, recipient.Email, subject, body);
             await _smtpClient.SendMailAsync(message);
         }
