@@ -105,11 +105,12 @@ namespace Example
         public static (CreateUpdateTaskHelper, TasksLogHelper) BuildHelpers(Func<TrackerContext> factory, SmtpClient smtp)
         {
             var translations = new TranslationsHelperBase(factory);
-            var tasksHelper = new TasksHelper(factory);
+            var tasksPermissions = new TasksPermissions(factory);
+            var tasksHelper = new TasksHelper(factory, tasksPermissions);
             var formHelper = new FormHelper();
             var logHelper = new TasksLogHelper(translations, new DateFormattingHelper(factory), new NoteTaskHelper(factory), factory, tasksHelper);
             var helper = new CreateUpdateTaskHelper(new GeneralEmailService(factory, logHelper, smtp, "tracker@example.com"), new PermissionsHelper(factory),
-                tasksHelper, new TasksAttachments(factory, translations), translations, new TasksPermissions(factory), logHelper, formHelper,
+                tasksHelper, new TasksAttachments(factory, translations), translations, tasksPermissions, logHelper, formHelper,
                 new FormTaskHelper(translations, formHelper), new UserHelper(), new AutoDispoHelper(factory, translations),
                 new MapperConfiguration(c => c.AddProfile<TasksMappingProfile>()).CreateMapper());
             return (helper, logHelper);

@@ -35,6 +35,7 @@ namespace Core.Helpers.AutoDispo
             var errors = new List<string>();
             if (caseToVerify.ReviewDate < DateTimeOffset.UtcNow)
             {
+                // The key stands in for a missing translation: an empty error would read as none.
                 errors.Add(_translationsHelperBase.GetTranslationOrKey("AUTO_DISPO.ERROR.REVIEW_DATE_IN_PAST", languageTemplateId));
             }
             return Task.FromResult(errors);

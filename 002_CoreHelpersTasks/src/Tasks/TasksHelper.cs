@@ -1,7 +1,6 @@
 using Core.Db;
 using Core.Db.Models;
-using Core.Db.Models.Enums;
-using Microsoft.EntityFrameworkCore;
+using Core.Helpers.Permissions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,10 +11,12 @@ namespace Core.Helpers.Tasks
     public class TasksHelper : ITasksHelper
     {
         private readonly Func<TrackerContext> _dbFactory;
+        private readonly ITasksPermissions _tasksPermissions;
 
-        public TasksHelper(Func<TrackerContext> dbFactory)
+        public TasksHelper(Func<TrackerContext> dbFactory, ITasksPermissions tasksPermissions)
         {
             _dbFactory = dbFactory;
+            _tasksPermissions = tasksPermissions;
         }
 
         /// <summary>
@@ -30,11 +31,9 @@ namespace Core.Helpers.Tasks
         /// <summary>
         /// True when any attachment is a case of the organization under case-level permissions.
         /// </summary>
-        public async Task<bool> AnyAttachmentsRestricted(ICollection<TaskAttachment> attachments, long userId, long organizationId)
+        public Task<bool> AnyAttachmentsRestricted(ICollection<TaskAttachment> attachments, long userId, long organizationId)
         {
-            var caseIds = attachments.Where(a => a.EntityType == EntityType.Case).Select(a => a.EntityId).ToList();
-            using var db = _dbFactory.Invoke();
-            return await db.Cases.AnyAsync(c => caseIds.Contains(c.Id) && c.OrganizationId == organizationId && c.IsRestricted);
+            return _tasksPermissions.IsTaskToBeRestricted(attachments, userId, organizationId);
         }
     }
 }
