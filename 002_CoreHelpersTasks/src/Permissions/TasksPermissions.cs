@@ -34,24 +34,14 @@ namespace Core.Helpers.Permissions
 
         public async Task<bool> IsCLPEntity(TaskAttachment attachment, long organizationId)
         {
-            if (attachment.EntityType != EntityType.Case)
-            {
-                return false;
-            }
             using var db = _dbFactory.Invoke();
-            return await db.Cases.AnyAsync(c => c.Id == attachment.EntityId && c.OrganizationId == organizationId && c.IsRestricted);
+            return await RestrictedCases(db, new[] { attachment }, organizationId).AnyAsync();
         }
 
         public async Task<bool> IsTaskToBeRestricted(ICollection<TaskAttachment> attachments, long userId, long organizationId)
         {
-            foreach (var attachment in attachments)
-            {
-                if (await IsCLPEntity(attachment, organizationId))
-                {
-                    return true;
-                }
-            }
-            return false;
+            using var db = _dbFactory.Invoke();
+            return await RestrictedCases(db, attachments, organizationId).AnyAsync();
         }
 
         public async Task<bool> IsTaskRestricted(long taskId, long userId, long organizationId)
@@ -67,11 +57,18 @@ namespace Core.Helpers.Permissions
 
         private bool HasGrantOnRestrictedCases(ICollection<TaskAttachment> attachments, long userId, long organizationId, AccessType accessType)
         {
-            var caseIds = attachments.Where(a => a.EntityType == EntityType.Case).Select(a => a.EntityId).ToList();
             using var db = _dbFactory.Invoke();
-            return db.Cases
-                .Where(c => caseIds.Contains(c.Id) && c.OrganizationId == organizationId && c.IsRestricted)
+            return RestrictedCases(db, attachments, organizationId)
                 .All(c => db.CasePermissions.Any(p => p.CaseId == c.Id && p.UserId == userId && p.AccessType == accessType));
+        }
+
+        /// <summary>
+        /// The attached cases of the organization that are under case-level permissions.
+        /// </summary>
+        private static IQueryable<Case> RestrictedCases(TrackerContext db, IEnumerable<TaskAttachment> attachments, long organizationId)
+        {
+            var caseIds = attachments.Where(a => a.EntityType == EntityType.Case).Select(a => a.EntityId).ToList();
+            return db.Cases.Where(c => caseIds.Contains(c.Id) && c.OrganizationId == organizationId && c.IsRestricted);
         }
     }
 }
