@@ -374,8 +374,8 @@ namespace Core.Helpers.Tasks
                 AssignedUsers = new List<TskUser>(),
                 UserGroups = new List<UserGroupTsk>(),
                 DueDate = taskFromDb.DueDate,
-                TaskTypeId = taskUpdate.TaskTypeId,
-                TaskSubTypeId = taskUpdate.TaskSubTypeId
+                TaskTypeId = taskFromDb.TaskTypeId,
+                TaskSubTypeId = taskFromDb.TaskSubTypeId
             };
 
             if (hasAdminAccess || await _tasksPermissions.IsTaskCreator(taskFromDb, userId))
@@ -462,10 +462,6 @@ namespace Core.Helpers.Tasks
                 TaskSubTypeId = editedTask.TaskSubTypeId
             };
 
-            // Changes are logged before the restriction checks below, so a rejected attachment
-            // still leaves a log entry.
-            var postNoteFormattedContext = await _tasksLogHelper.LogChanges(oldTaskValues, editedTaskValues, taskFromDb, editedTask, userId, organizationId, officeId, languageTemplateId, isAutoDispositionOn);
-
             // Mass updates skip the attachment restriction checks, the form data and the
             // attachment update. Only the basic fields and the assignments are applied.
             if (!isMassUpdate)
@@ -502,6 +498,10 @@ namespace Core.Helpers.Tasks
                 }
             }
 
+            // Changes are logged after the restriction checks above, so a rejected attachment
+            // leaves no log entry.
+            var postNoteFormattedContext = await _tasksLogHelper.LogChanges(oldTaskValues, editedTaskValues, taskFromDb, editedTask, userId, organizationId, officeId, languageTemplateId, isAutoDispositionOn);
+
             //Update the original task with the new details only if the checks are passed
             taskFromDb.Title = editedTaskValues.Title;
             taskFromDb.Message = editedTaskValues.Message;
@@ -516,11 +516,11 @@ namespace Core.Helpers.Tasks
             }
             taskFromDb.DateUpdated = DateTimeOffset.UtcNow;
             // Replacing the collections and saving here removes the old join rows before the new
-            // ones are added. The rows added below are saved by the second SaveChangesAsync. This
-            // means a form-data error between the two saves leaves the task with no assigned users
-            // or groups.
+            // ones are added. The rows added below are saved by the second SaveChangesAsync. Both
+            // saves share one transaction, so a form-data error between them commits neither.
             taskFromDb.AssignedUsers = new List<TskUser>();
             taskFromDb.UserGroups = new List<UserGroupTsk>();
+            using var transaction = await db.Database.BeginTransactionAsync();
             await db.SaveChangesAsync();
 
             foreach (var uid in editedTaskValues.AssignedUserIds)
@@ -551,15 +551,15 @@ namespace Core.Helpers.Tasks
                 }
                 catch (FormDataInvalidException err)
                 {
-                    // By now the title, message, dates and the cleared assignments are already
-                    // saved. Only the new assignments and the form data are dropped when this
-                    // error is returned.
+                    // The transaction is not committed, so the first save is rolled back and the
+                    // task keeps its stored values when this error is returned.
                     errorMessage += err.Message;
                     return errorMessage;
                 }
             }
 
             await db.SaveChangesAsync();
+            await transaction.CommitAsync();
 
             var postNoteContextAttachments = string.Empty;
             if (!isMassUpdate)

@@ -107,7 +107,7 @@ namespace Core.Helpers.Tasks
                         // The join follows the order of newTask.AssignedUserIds and skips ids with
                         // no matching row, so a listed id that has no user row is left out of the
                         // message instead of throwing.
-                        newUsersList = string.Join(", ", newTask.AssignedUserIds.Select(user => newTaskObject.AssignedUsers.SingleOrDefault(u => u.User.Id == user)).Where(user => user != null).Select(user => user.User.Name));
+                        newUsersList = string.Join(", ", newTask.AssignedUserIds.Select(user => newTaskObject.AssignedUsers.SingleOrDefault(u => u.User_Id == user)).Where(user => user?.User != null).Select(user => user.User.Name));
                     }
 
                     log += string.Format(_translationsHelperBase.GetTranslationOrEmpty("TASKS.LOG.USERS", languageTemplateId), oldUsers, newUsersList) + ". ";
@@ -133,7 +133,7 @@ namespace Core.Helpers.Tasks
                             group.UserGroup = newUserGroups.SingleOrDefault(u => u.Id == group.UserGroup_Id);
                         }
 
-                        newUserGroupsList = string.Join(", ", newTask.UserGroupIds.Select(userGroup => newTaskObject.UserGroups.SingleOrDefault(u => u.UserGroup_Id == userGroup)).Where(userGroup => userGroup != null).Select(userGroup => userGroup.UserGroup.Name));
+                        newUserGroupsList = string.Join(", ", newTask.UserGroupIds.Select(userGroup => newTaskObject.UserGroups.SingleOrDefault(u => u.UserGroup_Id == userGroup)).Where(userGroup => userGroup?.UserGroup != null).Select(userGroup => userGroup.UserGroup.Name));
                     }
 
                     log += string.Format(_translationsHelperBase.GetTranslationOrEmpty("TASKS.LOG.USER_GROUPS", languageTemplateId), oldUserGroups, newUserGroupsList) + ". ";

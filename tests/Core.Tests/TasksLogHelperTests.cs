@@ -23,9 +23,12 @@ namespace Core.Tests
             var taskId = t.SeedTask();
             using var db = t.Create();
             var task = await LoadTask(db, taskId);
-            var edited = new Tsk { AssignedUsers = new List<TskUser> { new TskUser { User_Id = Cy } }, UserGroups = new List<UserGroupTsk>() };
+            // User 99 has no row, as a deleted user: the log leaves it out.
+            var edited = new Tsk { AssignedUsers = new List<TskUser> { new TskUser { User_Id = Cy }, new TskUser { User_Id = 99 } }, UserGroups = new List<UserGroupTsk>() };
+            var newValues = Values("New title", Cy, NewDue);
+            newValues.AssignedUserIds.Add(99);
 
-            var log = await t.LogHelper.LogChanges(Values("Old title", Bob, OldDue), Values("New title", Cy, NewDue), task, edited, Ann, Org, OfficeId, Lang, false);
+            var log = await t.LogHelper.LogChanges(Values("Old title", Bob, OldDue), newValues, task, edited, Ann, Org, OfficeId, Lang, false);
 
             Assert.Equal("Title: Old title -> New title. Due date: ~oldTask.dueDate~ -> ~newTask.dueDate~. Users: Bob -> Cy. ", log);
             var note = Assert.Single(t.NoteTexts(taskId));

@@ -75,6 +75,32 @@ namespace Core.Tests
         }
 
         [Fact]
+        public async Task ARefusedUpdateChangesNothingAndOnlyTheCreatorOrAnAdminChangesTheType()
+        {
+            using var t = new TestDb();
+            var taskId = t.SeedTask();
+            async Task<Tsk> UpdateAs(long userId, Action<EditedTaskBasicInfo> change, string expectedError)
+            {
+                using (var db = t.Create())
+                {
+                    var update = Update(taskId);
+                    change(update);
+                    Assert.Equal(expectedError, await t.TaskHelper.PerformUpdateTask(db, update, await LoadTask(db, taskId), false, false, Org, OfficeId, userId, false, false, Lang));
+                }
+                using var check = t.Create();
+                return await LoadTask(check, taskId);
+            }
+
+            var refused = await UpdateAs(Ann, u => u.FormData[0].Data["Nope"] = "x", "Field Nope not found");
+            Assert.Equal(new[] { Bob }, refused.AssignedUsers.Select(u => u.User_Id));
+            Assert.Equal(new[] { Team }, refused.UserGroups.Select(g => g.UserGroup_Id));
+            Assert.Equal("Old title", refused.Title);
+
+            var byBob = await UpdateAs(Bob, u => u.TaskTypeId = AssignedOnly, "");
+            Assert.Equal(("New title", ToSupervisors, OldDue), (byBob.Title, byBob.TaskTypeId, byBob.DueDate));
+        }
+
+        [Fact]
         public async Task UpdateAndReassignReturnTheirErrors()
         {
             async Task<string> Run(Func<TestDb, EditedTaskBasicInfo, long, Task<string>> perform, Action<EditedTaskBasicInfo> change = null)
