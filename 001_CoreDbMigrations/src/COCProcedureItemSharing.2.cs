@@ -285,7 +285,7 @@ SELECT TOP 1 *
                         NULL as ActualDisposedDate,
                         c.[Date],
                         c.LocationId as LocationId,
-                        null as LocationFullPath,
+                        c.LocationFullPath as LocationFullPath,
                         NULL as ReasonId,
                         0 as MethodId,
                         orgFromTable.Name as Organization,

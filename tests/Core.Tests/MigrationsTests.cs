@@ -33,10 +33,18 @@ namespace Core.Tests
             Assert.Contains("ALTER   PROCEDURE [dbo].[GetLatestChainOfCustody]", script);
             Assert.Equal(4, script.Split("UPDATE [Navigations] SET [SearchPlaceHolder] = N'").Length - 1);
             Assert.Contains("WHERE [Id] = 'fc4698ec-09ae-4e0e-b33f-91b9c09774d6'", script);
-            var tasksUpdates = new[] { "SET [TaskType] = 1 WHERE [TaskType] = 0", "SET [TaskType] = 2 WHERE [TaskType] = 1",
-                "SET [TaskType] = 4 WHERE [TaskType] = 3", "SET [TaskType] = 8 WHERE [TaskType] = 4" }.Select(u => script.IndexOf("UPDATE [Tasks] " + u)).ToList();
+            // The highest task type moves first, so that no row moves twice.
+            var tasksUpdates = new[] { "SET [TaskType] = 8 WHERE [TaskType] = 4", "SET [TaskType] = 4 WHERE [TaskType] = 3",
+                "SET [TaskType] = 2 WHERE [TaskType] = 1", "SET [TaskType] = 1 WHERE [TaskType] = 0" }.Select(u => script.IndexOf("UPDATE [Tasks] " + u)).ToList();
             Assert.DoesNotContain(-1, tasksUpdates);
             Assert.Equal(tasksUpdates.OrderBy(p => p), tasksUpdates);
+
+            // NULLs are filled before a column becomes NOT NULL.
+            Assert.InRange(script.IndexOf("UPDATE [MassImports] SET [DefaultValue] = N'' WHERE [DefaultValue] IS NULL"), 0, script.IndexOf("ALTER TABLE [MassImports] ALTER COLUMN [DefaultValue]"));
+            Assert.InRange(script.IndexOf("UPDATE [CustomFormsColumns] SET [Rule] = N'' WHERE [Rule] IS NULL"), 0, script.IndexOf("ALTER TABLE [CustomFormsColumns] ALTER COLUMN [Rule]"));
+            // The latest event of a check-in carries its location path, as the full history does.
+            var latest = script.Substring(script.IndexOf("ALTER   PROCEDURE [dbo].[GetLatestChainOfCustody]"));
+            Assert.Contains("c.LocationFullPath as LocationFullPath", latest.Substring(0, latest.IndexOf("UNION")));
         }
     }
 }
