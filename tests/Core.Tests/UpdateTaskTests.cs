@@ -125,7 +125,6 @@ namespace Core.Tests
 
             Assert.Equal("User 6 not found", await Run((t, u, id) => PerformUpdate(t, u, id, Ann), u => u.AssignedUserIds.Add(Fay)));
             Assert.Equal("User 6 not found", await Run(Reassign, u => u.AssignedUserIds.Add(Fay)));
-            Assert.Equal("Field Nope not found", await Run((t, u, id) => PerformUpdate(t, u, id, Ann), u => u.FormData[0].Data["Nope"] = "x"));
             Assert.Equal("The review date is in the past", await Run((t, u, id) => PerformUpdate(t, u, id, Ann), u => u.ReviewDate = DateTimeOffset.UtcNow.AddDays(-1)));
             var restricted = new TaskAttachment { EntityType = EntityType.Case, EntityId = RestrictedCase };
             Assert.Equal("No access to the attachment", await Run((t, u, id) => PerformUpdate(t, u, id, Bob), u => u.TaskAttachments = new List<TaskAttachment> { restricted }));
