@@ -5,6 +5,7 @@ using Core.Helpers.Formatting;
 using Core.Helpers.Translations;
 using Microsoft.EntityFrameworkCore;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -29,31 +30,31 @@ namespace Core.Helpers.Tasks
             _tasksHelper = tasksHelper;
         }
 
-        public async Task<string> LogChanges(EditedTaskBasicInfo oldTask, EditedTaskBasicInfo newTask, Tsk oldTaskObject, Tsk newTaskObject, long userId, long organizationId, long officeId, long languageTemplateId, bool IsAutoDispositionOn)
+        public async Task<string> LogChanges(EditedTaskBasicInfo oldTask, EditedTaskBasicInfo newTask, Tsk oldTaskObject, Tsk newTaskObject, long userId, long organizationId, long officeId, long languageTemplateId, bool isAutoDispositionOn)
         {
             var log = string.Empty;
             if (newTask.TaskTypeId != oldTask.TaskTypeId)
             {
                 using var db = _dbFactory.Invoke();
-                var queries = new[] { newTask.TaskTypeId, oldTask.TaskTypeId };
-                var queriesText = await db.TaskTypes.Where(x => queries.Contains(x.Id)).ToListAsync();
+                var taskTypeIds = new[] { newTask.TaskTypeId, oldTask.TaskTypeId };
+                var taskTypes = await db.TaskTypes.Where(x => taskTypeIds.Contains(x.Id)).ToListAsync();
                 // First throws if either type id has no row; the subtype branch below uses
                 // SingleOrDefault so that a null or missing subtype becomes an empty name.
-                var oldTaskText = queriesText.First(x => x.Id == oldTask.TaskTypeId).Name;
-                var newTaskText = queriesText.First(x => x.Id == newTask.TaskTypeId).Name;
-                log += string.Format(_translationsHelperBase.GetTranslationOrEmpty("TASK.LOG.TASK_TYPE", languageTemplateId), oldTaskText, newTaskText) + ". ";
+                var oldTaskTypeName = taskTypes.First(x => x.Id == oldTask.TaskTypeId).Name;
+                var newTaskTypeName = taskTypes.First(x => x.Id == newTask.TaskTypeId).Name;
+                log += string.Format(_translationsHelperBase.GetTranslationOrEmpty("TASK.LOG.TASK_TYPE", languageTemplateId), oldTaskTypeName, newTaskTypeName) + ". ";
             }
 
             if (newTask.TaskSubTypeId != oldTask.TaskSubTypeId)
             {
                 using var db = _dbFactory.Invoke();
-                var queries = new[] { newTask.TaskSubTypeId, oldTask.TaskSubTypeId };
-                // Subtype ids are nullable, so x.Id is cast to long? to match the nullable query
+                var taskSubTypeIds = new[] { newTask.TaskSubTypeId, oldTask.TaskSubTypeId };
+                // Subtype ids are nullable, so x.Id is cast to long? to match the nullable id
                 // array.
-                var queriesText = await db.TaskSubTypes.Where(x => queries.Contains((long?)x.Id)).ToListAsync();
-                var oldTaskText = queriesText.SingleOrDefault(x => x.Id == oldTask.TaskSubTypeId)?.Name;
-                var newTaskText = queriesText.SingleOrDefault(x => x.Id == newTask.TaskSubTypeId)?.Name;
-                log += string.Format(_translationsHelperBase.GetTranslationOrEmpty("TASK.LOG.TASK_SUB_TYPE", languageTemplateId), oldTaskText, newTaskText) + ". ";
+                var taskSubTypes = await db.TaskSubTypes.Where(x => taskSubTypeIds.Contains((long?)x.Id)).ToListAsync();
+                var oldTaskSubTypeName = taskSubTypes.SingleOrDefault(x => x.Id == oldTask.TaskSubTypeId)?.Name;
+                var newTaskSubTypeName = taskSubTypes.SingleOrDefault(x => x.Id == newTask.TaskSubTypeId)?.Name;
+                log += string.Format(_translationsHelperBase.GetTranslationOrEmpty("TASK.LOG.TASK_SUB_TYPE", languageTemplateId), oldTaskSubTypeName, newTaskSubTypeName) + ". ";
             }
 
             if (newTask.Title != oldTask.Title)
@@ -82,7 +83,7 @@ namespace Core.Helpers.Tasks
                 // lists are compared as sets.
                 if ((newTask.AssignedUserIds == null && oldTask.AssignedUserIds != null) ||
                     (newTask.AssignedUserIds != null && oldTask.AssignedUserIds == null) ||
-                    (newTask.AssignedUserIds != null && oldTask.AssignedUserIds != null && !new System.Collections.Generic.HashSet<long>(newTask.AssignedUserIds).SetEquals(oldTask.AssignedUserIds)))
+                    (newTask.AssignedUserIds != null && oldTask.AssignedUserIds != null && !new HashSet<long>(newTask.AssignedUserIds).SetEquals(oldTask.AssignedUserIds)))
                 {
                     var oldUsers = string.Empty;
                     var newUsersList = string.Empty;
@@ -115,7 +116,7 @@ namespace Core.Helpers.Tasks
 
                 if ((newTask.UserGroupIds == null && oldTask.UserGroupIds != null) ||
                     (newTask.UserGroupIds != null && oldTask.UserGroupIds == null) ||
-                    (newTask.UserGroupIds != null && oldTask.UserGroupIds != null && !new System.Collections.Generic.HashSet<long>(newTask.UserGroupIds).SetEquals(oldTask.UserGroupIds)))
+                    (newTask.UserGroupIds != null && oldTask.UserGroupIds != null && !new HashSet<long>(newTask.UserGroupIds).SetEquals(oldTask.UserGroupIds)))
                 {
                     var oldUserGroups = string.Empty;
                     var newUserGroupsList = string.Empty;
@@ -158,14 +159,13 @@ namespace Core.Helpers.Tasks
 
             if (task.DueDate != oldTaskValues.DueDate)
             {
-                string message = FormatEscalatedDueDateLogMessage(task, oldTaskValues, userId, languageTemplateId);
-                log.AppendLine(message + ". ");
+                log.AppendLine(FormatEscalatedDueDateLogMessage(task, oldTaskValues, userId, languageTemplateId) + ". ");
             }
 
             using (var db = _dbFactory.Invoke())
             {
                 var usersNew = string.Empty;
-                var newUserIds = new System.Collections.Generic.List<long>();
+                var newUserIds = new List<long>();
 
                 // Each assigned row must have User or UserGroup loaded, since names are read
                 // straight from the navigation without a query.
@@ -188,7 +188,7 @@ namespace Core.Helpers.Tasks
                 }
 
                 var newUserGroupsList = string.Empty;
-                var newGroupIds = new System.Collections.Generic.List<long>();
+                var newGroupIds = new List<long>();
 
                 if (task.UserGroups.Any())
                 {
@@ -234,11 +234,9 @@ namespace Core.Helpers.Tasks
             // Replace runs after string.Format so that the tokens pass through the translated
             // template unchanged; a null date makes Replace drop the token, leaving that side of
             // the message empty.
-            var message = messageTemplate
+            return messageTemplate
                 .Replace("~oldTask.dueDate~", oldTaskValues.DueDate?.ToString(dateFormat))
                 .Replace("~newTask.dueDate~", task.DueDate?.ToString(dateFormat));
-            
-            return message;
         }
 
         /// <summary>
