@@ -83,14 +83,14 @@ namespace Core.Helpers.Tasks
                     if (newTask.TaskAttachments.Count > 1)
                     {
                         var error = _translationsHelperBase.GetTranslationOrEmpty("TASK.CLP.ERROR.MULTIPLE_ATTACHMENTS",languageTemplateId);
-                        return Tuple.Create<string, List<User>, List<UserGroup>>(error, users, userGroups);
+                        return Tuple.Create(error, users, userGroups);
                     }
 
                     var canCreateTask = _tasksPermissions.CanCreateTask(newTask.TaskAttachments, hasAdminAccess, userId, organizationId);
                     if(!canCreateTask)
                     {
                         var error = _translationsHelperBase.GetTranslationOrEmpty("TASK.CLP.ERROR.NO_PERMISSION", languageTemplateId);
-                        return Tuple.Create<string, List<User>, List<UserGroup>>(error, users, userGroups);
+                        return Tuple.Create(error, users, userGroups);
                     }
                 }
             }
@@ -102,7 +102,7 @@ namespace Core.Helpers.Tasks
                 if (!hasAdminAccess && !_permissionsHelper.HasAccess<ACLOrganizations, Organization>(ModelType.Organization, AccessType.Create, organizationId, officeId, userId, true))
                 {
                     var error = _translationsHelperBase.GetTranslationOrEmpty("GENERAL.NO_PERMISSION_CURRENT_OFFICE", languageTemplateId);
-                    return Tuple.Create<string, List<User>, List<UserGroup>>(error, users, userGroups);
+                    return Tuple.Create(error, users, userGroups);
                 }
             }
 
@@ -126,7 +126,7 @@ namespace Core.Helpers.Tasks
                     {
                         var errorTranslation = _translationsHelperBase.GetTranslationOrEmpty("TASK.USER_NOT_FOUND", languageTemplateId);
                         var error = string.Format(errorTranslation, uid);
-                        return Tuple.Create<string, List<User>, List<UserGroup>>(error, users, userGroups);
+                        return Tuple.Create(error, users, userGroups);
                     }
                 }
             }
@@ -142,14 +142,14 @@ namespace Core.Helpers.Tasks
                 {
                     var errorTranslation = _translationsHelperBase.GetTranslationOrEmpty("TASK.USERGROUP_NOT_FOUND", languageTemplateId);
                     var error = string.Format(errorTranslation, ugid);
-                    return Tuple.Create<string, List<User>, List<UserGroup>>(error, users, userGroups);
+                    return Tuple.Create(error, users, userGroups);
                 }
             }
 
             if (!await DoAllActionsExist(newTask.TaskAttachments, newTask.TaskTypeId, db, organizationId))
             {
                 var error = _translationsHelperBase.GetTranslationOrEmpty("TASK.TASK_ACTION_NOT_FOUND", languageTemplateId);
-                return Tuple.Create<string, List<User>, List<UserGroup>>(error, users, userGroups);
+                return Tuple.Create(error, users, userGroups);
             }
 
             return Tuple.Create(string.Empty, users, userGroups);
@@ -232,7 +232,7 @@ namespace Core.Helpers.Tasks
                 {
                     users.Add(user);
                 }
-                List<UserGroup> supervisorGroups = usersSupervisors.ToList().Where(x => x.SupervisorUserGroupId.HasValue).Select(x => x.SupervisorUserGroup).ToList();
+                List<UserGroup> supervisorGroups = usersSupervisors.Where(x => x.SupervisorUserGroupId.HasValue).Select(x => x.SupervisorUserGroup).ToList();
                 foreach (var group in supervisorGroups)
                 {
                     userGroups.Add(group);
